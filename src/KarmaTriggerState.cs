@@ -10,8 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using RoR2;
-using RoR2.Artifacts;
-using RoR2.ExpansionManagement;
 using RoR2.Karma;
 
 namespace KarmaWarnings
