@@ -91,19 +91,32 @@ namespace RoR2
         }
     }
 
+    // The defs a catalog holds, each at the index it was registered under.
+    internal sealed class Registry<T> where T : class
+    {
+        private readonly List<T> defs = new List<T>();
+
+        public int Add(T def)
+        {
+            defs.Add(def);
+            return defs.Count - 1;
+        }
+
+        public T Get(int index) => index >= 0 && index < defs.Count ? defs[index] : null;
+    }
+
     // The Register calls are host-side; each gives the def the next index.
     public static class ItemCatalog
     {
-        private static readonly List<ItemDef> defs = new List<ItemDef>();
+        private static readonly Registry<ItemDef> defs = new Registry<ItemDef>();
 
         public static ItemDef Register(ItemDef def)
         {
-            def.itemIndex = (ItemIndex)defs.Count;
-            defs.Add(def);
+            def.itemIndex = (ItemIndex)defs.Add(def);
             return def;
         }
 
-        public static ItemDef GetItemDef(ItemIndex index) => index >= 0 && (int)index < defs.Count ? defs[(int)index] : null;
+        public static ItemDef GetItemDef(ItemIndex index) => defs.Get((int)index);
     }
 
     public static class ItemTierCatalog
@@ -117,30 +130,28 @@ namespace RoR2
 
     public static class EquipmentCatalog
     {
-        private static readonly List<EquipmentDef> defs = new List<EquipmentDef>();
+        private static readonly Registry<EquipmentDef> defs = new Registry<EquipmentDef>();
 
         public static EquipmentDef Register(EquipmentDef def)
         {
-            def.equipmentIndex = (EquipmentIndex)defs.Count;
-            defs.Add(def);
+            def.equipmentIndex = (EquipmentIndex)defs.Add(def);
             return def;
         }
 
-        public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => index >= 0 && (int)index < defs.Count ? defs[(int)index] : null;
+        public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => defs.Get((int)index);
     }
 
     public static class PickupCatalog
     {
-        private static readonly List<PickupDef> defs = new List<PickupDef>();
+        private static readonly Registry<PickupDef> defs = new Registry<PickupDef>();
 
         public static PickupIndex Register(PickupDef def)
         {
-            def.pickupIndex = (PickupIndex)defs.Count;
-            defs.Add(def);
+            def.pickupIndex = (PickupIndex)defs.Add(def);
             return def.pickupIndex;
         }
 
-        public static PickupDef GetPickupDef(PickupIndex index) => index >= 0 && (int)index < defs.Count ? defs[(int)index] : null;
+        public static PickupDef GetPickupDef(PickupIndex index) => defs.Get((int)index);
     }
 
     public static class RoR2Content
