@@ -2,7 +2,7 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// The interactable under the centre of the screen, resolved from the root the engine's raycast

@@ -3,7 +3,7 @@ using System.Text;
 using RoR2;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>Combat and encounter conditions: the holdout bosses, Newt, SPEX, Elder Lemurians, AWU.</summary>
 internal sealed class CombatDetector : IWarningDetector

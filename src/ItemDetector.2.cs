@@ -3,7 +3,7 @@ using System.Text;
 using RoR2;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>Item and equipment conditions.</summary>
 internal sealed class ItemDetector : IWarningDetector

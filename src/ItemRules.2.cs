@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using RoR2;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// Item and equipment thresholds for the item-based karma triggers, tested here against the

@@ -1,7 +1,7 @@
 using RoR2;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// Reads the run's karma while karma is enabled and caps an award at the room left below the

@@ -5,7 +5,7 @@ using RoR2;
 using TMPro;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 // Which one-time Karma triggers have already paid out this run. A trigger's own state is used
 // where it is set; otherwise a rise in Karma on a trigger's home stage, or what the world shows,

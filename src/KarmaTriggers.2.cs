@@ -1,6 +1,7 @@
 using RoR2;
+using RoR2.Karma;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// Identifier strings for the game's karma triggers. FindInRun returns a trigger only while the

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// One warning above the crosshair: a headline and the text under it that says what you're about to trigger

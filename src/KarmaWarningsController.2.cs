@@ -3,7 +3,7 @@ using RoR2;
 using RoR2.UI;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 // One of these is on each HUD, and it warns about the body that HUD is showing.
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using RoR2;
-using RoR2.Artifacts;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 // What a doorway leads to, found by its context token or else by the scene it sends you to.
 // The destination is asked of the game's SceneExitController rather than reasoned about.

@@ -1,9 +1,8 @@
 using RoR2;
-using RoR2.Artifacts;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 /// <summary>
 /// What the detectors are being asked about on this frame: the stage, and who's aiming at what

@@ -1,7 +1,7 @@
 using RoR2;
 using UnityEngine;
 
-namespace KarmaWarnings;
+namespace KarmaWarnings.V2;
 
 internal interface IWarningDetector
 {
