@@ -27,12 +27,12 @@ namespace KarmaWarnings
         /// <summary>
         /// Each array holds one id and is passed to context.TryMake together with the warning text.
         /// </summary>
-        static readonly string[] BossIds = { "KillBossQuickly" };
-        static readonly string[] NewtIds = { "KickedOutOfBazaar" };
-        static readonly string[] SpexIds = { "KickedOutOfCompExchange" };
-        static readonly string[] LemurianIds = { "KilledElementalLemurians" };
-        static readonly string[] AwuIds = { "SuperRoboBallBossBeaten" };
-        static readonly string[] SanctumIds = { "ScavSanctumBeaten" };
+        static readonly string[] BossIds = { KarmaTriggers.KillBossQuickly };
+        static readonly string[] NewtIds = { KarmaTriggers.KickedOutOfBazaar };
+        static readonly string[] SpexIds = { KarmaTriggers.KickedOutOfCompExchange };
+        static readonly string[] LemurianIds = { KarmaTriggers.KilledElementalLemurians };
+        static readonly string[] AwuIds = { KarmaTriggers.SuperRoboBallBossBeaten };
+        static readonly string[] SanctumIds = { KarmaTriggers.ScavSanctumBeaten };
 
         /// <summary>
         /// Kept in step with sanctumIndexes: the name at position i is looked up into slot i.

@@ -21,9 +21,9 @@ namespace KarmaWarnings
         // Interactions after which the Halcyon shrine is draining.
         const int InteractionsWhenDraining = 2;
 
-        static readonly string[] CatastropheIds = { "SurviveMajorCatastrophe" };
-        static readonly string[] ChestIds = { "OpenHiddenGoldChest" };
-        static readonly string[] HalcyonIds = { "CompleteHalcyonShrine" };
+        static readonly string[] CatastropheIds = { KarmaTriggers.SurviveMajorCatastrophe };
+        static readonly string[] ChestIds = { KarmaTriggers.OpenHiddenGoldChest };
+        static readonly string[] HalcyonIds = { KarmaTriggers.CompleteHalcyonShrine };
 
         const string CatastropheText = "when you survive the catastrophe teleporter";
 

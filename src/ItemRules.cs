@@ -27,7 +27,7 @@ namespace KarmaWarnings
             KarmaTriggers.CollectLotsOfItems,
             KarmaTriggers.GetEliteAffix,
             KarmaTriggers.PledgeLoyalty,
-            "CollectMealItems", // Sautéed Worms also count toward Meal items
+            KarmaTriggers.CollectMealItems, // Sautéed Worms also count toward Meal items
         };
 
         // What each rule asks for, by the same index as Ids.

@@ -39,19 +39,19 @@ internal sealed class PortalDetector : IWarningDetector
     /// <summary>
     /// Two ids, so starting and finishing are added together while both still apply.
     /// </summary>
-    private static readonly Row Arena = new Row("when you start and finish the Void cells", "EnterArena", "CompletedArena");
-    private static readonly Row GildedCoast = new Row("when you kill Aurelionite", "DefeatAurelionite");
+    private static readonly Row Arena = new Row("when you start and finish the Void cells", KarmaTriggers.EnterArena, KarmaTriggers.CompletedArena);
+    private static readonly Row GildedCoast = new Row("when you kill Aurelionite", KarmaTriggers.DefeatAurelionite);
     private static readonly string[] AmbryStages = { "artifactworld", "artifactworld01", "artifactworld02", "artifactworld03" };
-    private static readonly Row Ambry = new Row("when you finish the Artifact Trial", "ArtifactWorldComplete")
+    private static readonly Row Ambry = new Row("when you finish the Artifact Trial", KarmaTriggers.ArtifactWorldComplete)
     {
         RequiredObjectName = "PortalArtifactworld",
         AllowedDestinations = AmbryStages
     };
-    private static readonly Row Threshold = new Row("when you kill the Anima Harvester", "BeatChampRushReaper");
-    private static readonly Row Lucidity = new Row("when you kill the secret boss", "KillProvidence");
-    private static readonly Row NeuralSanctum = new Row("when you kill the Solus Heart", "DefeatSolusHeart");
-    private static readonly Row SolutionalHaunt = new Row("when you kill the Solus Wing", "DefeatSolusWing");
-    private static readonly Row Meridian = new Row("when you kill False Son", "DefeatFalseSon");
+    private static readonly Row Threshold = new Row("when you kill the Anima Harvester", KarmaTriggers.BeatChampRushReaper);
+    private static readonly Row Lucidity = new Row("when you kill the secret boss", KarmaTriggers.KillProvidence);
+    private static readonly Row NeuralSanctum = new Row("when you kill the Solus Heart", KarmaTriggers.DefeatSolusHeart);
+    private static readonly Row SolutionalHaunt = new Row("when you kill the Solus Wing", KarmaTriggers.DefeatSolusWing);
+    private static readonly Row Meridian = new Row("when you kill False Son", KarmaTriggers.DefeatFalseSon);
 
     // Some exits carry a context token, the same string the game shows in its HUD prompt.
     private static readonly Dictionary<string, Row> ByToken = new()
@@ -187,7 +187,7 @@ internal sealed class PortalDetector : IWarningDetector
         warning = default;
 
         // A trigger that is already earned or not part of this run gives no warning.
-        if (!context.Applies("LoopAtLeastOnce"))
+        if (!context.Applies(KarmaTriggers.LoopAtLeastOnce))
         {
             return false;
         }
@@ -197,7 +197,7 @@ internal sealed class PortalDetector : IWarningDetector
         var moon = context.Target.IsTeleporter && context.Target.AimedAtMoon;
         warning = new KarmaWarning
         {
-            Amount = context.AmountFor("LoopAtLeastOnce"),
+            Amount = context.AmountFor(KarmaTriggers.LoopAtLeastOnce),
             Text = moon ? "when you go to the moon" : "when you start a new loop",
             Priority = 20
         };

@@ -86,9 +86,9 @@ internal sealed class WarningContext
             }
         }
 
-        if (amount > 0 && includeLoop && LeavesLoopStage && Applies("LoopAtLeastOnce"))
+        if (amount > 0 && includeLoop && LeavesLoopStage && Applies(KarmaTriggers.LoopAtLeastOnce))
         {
-            amount += AmountFor("LoopAtLeastOnce");
+            amount += AmountFor(KarmaTriggers.LoopAtLeastOnce);
         }
 
         // The amount is capped at the room left under maxKarma. If the triggers add up to 5 but
