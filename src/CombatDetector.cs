@@ -164,17 +164,15 @@ namespace KarmaWarnings
 
         bool IsAimingAtUnlitSconce(CharacterBody player)
         {
-            // This local shadows the field, but Lookup writes the cached index back into the field
-            // through ref.
-            BodyIndex sconceIndex = Lookup(ref this.sconceIndex, "Sconce");
-            if (sconceIndex == BodyIndex.None || !player.inputBank) return false;
+            BodyIndex index = Lookup(ref sconceIndex, "Sconce");
+            if (index == BodyIndex.None || !player.inputBank) return false;
 
             CharacterBody sconce = FirstBodyUnderAim(player);
-            if (!sconce || sconce.bodyIndex != sconceIndex) return false;
+            if (!sconce || sconce.bodyIndex != index) return false;
 
             // A sconce with no "Body" state machine is treated as unlit.
-            EntityStateMachine body = EntityStateMachine.FindByCustomName(sconce.gameObject, "Body");
-            return !body || body.state is EntityStates.Sconce.Inactive;
+            EntityStateMachine bodyMachine = EntityStateMachine.FindByCustomName(sconce.gameObject, "Body");
+            return !bodyMachine || bodyMachine.state is EntityStates.Sconce.Inactive;
         }
 
         /// <summary>
@@ -195,8 +193,8 @@ namespace KarmaWarnings
             // before the hierarchy test.
             for (int i = 0; i < hits; i++)
             {
-                // The player's own colliders are skipped.
                 if (aimHits[i].distance >= nearestDistance) continue;
+                // The player's own colliders are skipped.
                 if (aimHits[i].collider.transform.IsChildOf(player.transform)) continue;
                 nearest = aimHits[i];
                 nearestDistance = aimHits[i].distance;

@@ -64,9 +64,9 @@ namespace KarmaWarnings
 
         internal static bool IsCatastropheTeleporter()
         {
-            DLC4ProgressionController dlcMissions = DLC4ProgressionController.instance;
-            return dlcMissions && dlcMissions.catastropheProvider
-                && dlcMissions.catastropheProvider.WillTriggerMajorCatastrophe();
+            DLC4ProgressionController progression = DLC4ProgressionController.instance;
+            return progression && progression.catastropheProvider
+                && progression.catastropheProvider.WillTriggerMajorCatastrophe();
         }
 
         /// <summary>

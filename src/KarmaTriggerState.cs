@@ -69,11 +69,11 @@ namespace KarmaWarnings
 
         private static void OnKarmaChanged(KarmaManager manager, int karma)
         {
-            // Holds the previous karma, not a difference. The new value is stored before the
-            // check, so every change moves the baseline, drops included.
-            int delta = lastKarma;
+            // The new value is stored before the check, so every change moves the baseline, drops
+            // included.
+            int previousKarma = lastKarma;
             lastKarma = karma;
-            if (delta < 0 || karma <= delta)
+            if (previousKarma < 0 || karma <= previousKarma)
             {
                 return;
             }
