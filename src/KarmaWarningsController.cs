@@ -82,8 +82,7 @@ namespace KarmaWarnings
                 banner = WarningBanner.Create(hud);
             }
 
-            bool visible = TryGetWarning(out current, out currentKarma);
-            showing = visible;
+            showing = TryGetWarning(out current, out currentKarma);
             // A warning that hides its headline turns the Mithrix preview off whatever the setting
             // says.
             MithrixPreviewMode preview = current.HideHeadline ? MithrixPreviewMode.Off : KarmaWarningsPlugin.Settings.MithrixPreview.Value;
@@ -91,7 +90,7 @@ namespace KarmaWarnings
             // 3, to equals the maximum.
             int to = Mathf.Min(currentKarma + current.Amount, KarmaManager.maxKarma);
 
-            if (visible)
+            if (showing)
             {
                 banner.Show(current, preview == MithrixPreviewMode.Banner ? MithrixEffects.BannerText(currentKarma, to) : null);
             }
@@ -102,7 +101,7 @@ namespace KarmaWarnings
 
             // The sidebar is created on first use in sidebar mode and is hidden in every other
             // case.
-            if (visible && preview == MithrixPreviewMode.Sidebar)
+            if (showing && preview == MithrixPreviewMode.Sidebar)
             {
                 if (!mithrixPanel)
                 {
