@@ -12,9 +12,9 @@ internal static class KarmaGate
     public static bool TryGetKarma(out int karma)
     {
         karma = 0;
-        var run = KarmaManager.instance;
-        if (!run || !run.NetworkisKarmaEnabled) return false;
-        karma = (int)run.NetworkactualKarma;
+        var manager = KarmaManager.instance;
+        if (!manager || !manager.NetworkisKarmaEnabled) return false;
+        karma = (int)manager.NetworkactualKarma;
         return karma < KarmaManager.maxKarma;
     }
 

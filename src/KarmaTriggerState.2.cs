@@ -79,16 +79,16 @@ internal static class KarmaTriggerState
 
     private static readonly Dictionary<string, string[]> HomeStages = new Dictionary<string, string[]>
     {
-        { "arena", new[] { "EnterArena", "CompletedArena" } },
+        { "arena", new[] { KarmaTriggers.EnterArena, KarmaTriggers.CompletedArena } },
 
-        { "goldshores", new[] { "DefeatAurelionite" } },
-        { "meridian", new[] { "DefeatFalseSon" } },
-        { "solutionalhaunt", new[] { "DefeatSolusWing" } },
-        { "solusweb", new[] { "DefeatSolusHeart" } },
+        { "goldshores", new[] { KarmaTriggers.DefeatAurelionite } },
+        { "meridian", new[] { KarmaTriggers.DefeatFalseSon } },
+        { "solutionalhaunt", new[] { KarmaTriggers.DefeatSolusWing } },
+        { "solusweb", new[] { KarmaTriggers.DefeatSolusHeart } },
 
-        { "champrush", new[] { "BeatChampRushReaper" } },
+        { "champrush", new[] { KarmaTriggers.BeatChampRushReaper } },
 
-        { "ultima", new[] { "KillProvidence" } },
+        { "ultima", new[] { KarmaTriggers.KillProvidence } },
     };
 
     // Trigger ids known to have paid out this run
@@ -101,7 +101,7 @@ internal static class KarmaTriggerState
 
     private static bool InferFromWorld(string id)
     {
-        if (id == "BeatChampRushReaper")
+        if (id == KarmaTriggers.BeatChampRushReaper)
         {
             var progression = DLC4ProgressionController.instance;
             return progression && progression.ReaperBossDefeated;

@@ -44,10 +44,10 @@ internal static class KarmaTriggers
 
     public static KarmaTriggerDef FindInRun(string id)
     {
-        var run = KarmaManager.instance;
-        if (!run) return null;
-        var trigger = run.FindKarmaTriggerByIdentifier(id);
-        if (trigger == null || !run.IsRunUsingTrigger(trigger.karmaTriggerIndex)) return null;
+        var manager = KarmaManager.instance;
+        if (!manager) return null;
+        var trigger = manager.FindKarmaTriggerByIdentifier(id);
+        if (trigger == null || !manager.IsRunUsingTrigger(trigger.karmaTriggerIndex)) return null;
         return trigger;
     }
 }

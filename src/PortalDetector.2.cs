@@ -9,29 +9,29 @@ namespace KarmaWarnings.V2;
 internal sealed class PortalDetector : IWarningDetector
 {
     private static readonly Row Arena = new Row("when you start and finish the Void cells",
-        "EnterArena", "CompletedArena");
+        KarmaTriggers.EnterArena, KarmaTriggers.CompletedArena);
 
-    private static readonly Row GildedCoast = new Row("when you kill Aurelionite", "DefeatAurelionite");
+    private static readonly Row GildedCoast = new Row("when you kill Aurelionite", KarmaTriggers.DefeatAurelionite);
 
     // The Artifact Trial's stages; its portal only counts when it leads to one of them
     private static readonly string[] AmbryStages = { "artifactworld", "artifactworld01", "artifactworld02", "artifactworld03" };
 
-    private static readonly Row Ambry = new Row("when you finish the Artifact Trial", "ArtifactWorldComplete")
+    private static readonly Row Ambry = new Row("when you finish the Artifact Trial", KarmaTriggers.ArtifactWorldComplete)
     {
         RequiredObjectName = "PortalArtifactworld",
         AllowedDestinations = AmbryStages,
     };
 
-    private static readonly Row Threshold = new Row("when you kill the Anima Harvester", "BeatChampRushReaper");
+    private static readonly Row Threshold = new Row("when you kill the Anima Harvester", KarmaTriggers.BeatChampRushReaper);
 
-    private static readonly Row Lucidity = new Row("when you kill the secret boss", "KillProvidence");
+    private static readonly Row Lucidity = new Row("when you kill the secret boss", KarmaTriggers.KillProvidence);
 
-    private static readonly Row NeuralSanctum = new Row("when you kill the Solus Heart", "DefeatSolusHeart");
+    private static readonly Row NeuralSanctum = new Row("when you kill the Solus Heart", KarmaTriggers.DefeatSolusHeart);
 
     // No context token maps to these two; they are only found by destination
 
-    private static readonly Row SolutionalHaunt = new Row("when you kill the Solus Wing", "DefeatSolusWing");
-    private static readonly Row Meridian = new Row("when you kill False Son", "DefeatFalseSon");
+    private static readonly Row SolutionalHaunt = new Row("when you kill the Solus Wing", KarmaTriggers.DefeatSolusWing);
+    private static readonly Row Meridian = new Row("when you kill False Son", KarmaTriggers.DefeatFalseSon);
 
     private static readonly Dictionary<string, Row> ByToken = new Dictionary<string, Row>
     {
@@ -150,13 +150,13 @@ internal sealed class PortalDetector : IWarningDetector
     private static bool LoopWarning(WarningContext context, out KarmaWarning warning)
     {
         warning = new KarmaWarning();
-        if (!context.Applies("LoopAtLeastOnce"))
+        if (!context.Applies(KarmaTriggers.LoopAtLeastOnce))
             return false;
 
         AimedTarget target = context.Target;
         warning = new KarmaWarning
         {
-            Amount = context.AmountFor("LoopAtLeastOnce"),
+            Amount = context.AmountFor(KarmaTriggers.LoopAtLeastOnce),
             Text = target.IsTeleporter && target.AimedAtMoon ? "when you go to the moon" : "when you start a new loop",
             Priority = WarningPriority.Loop,
         };

@@ -71,8 +71,8 @@ internal sealed class WarningContext
         foreach (var id in ids)
             if (Applies(id))
                 amount += AmountFor(id);
-        if (amount > 0 && includeLoop && LeavesLoopStage && Applies("LoopAtLeastOnce"))
-            amount += AmountFor("LoopAtLeastOnce");
+        if (amount > 0 && includeLoop && LeavesLoopStage && Applies(KarmaTriggers.LoopAtLeastOnce))
+            amount += AmountFor(KarmaTriggers.LoopAtLeastOnce);
 
         // Karma can't rise past the cap
 
